@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using Seldelio.Common.Command;
 using System.ComponentModel;
 using ProjectArchiveSvc;
@@ -68,6 +69,11 @@ namespace AC30Scope.ViewModel
                 }
                 this.ChannelDataVMCollection.Clear();
             }
+            // Takes the factory's chart and hooks the handlers to it.
+            driveChart = this.projectArchiveSvcFactoryProvider.ProjectArchiveSvcFactory.CreateDriveChart();
+            driveChart.ScopeCaptureStarted += DriveScope_ScopeCaptureStarted;
+            driveChart.ScopeCaptureStopped += DriveScope_ScopeCaptureStopped;
+            driveChart.DataCaptured += this.DriveScope_DataCaptured;
             this.OnPropertyChanged("WebServerEnabled");
         }
 
@@ -205,7 +211,7 @@ namespace AC30Scope.ViewModel
         public void SelectParameter()
         {
             
-            List<Object> parameterList = this.projectArchiveSvcFactoryProvider.ProjectArchiveSvcFactory.CreateDriveParameterService().GetAllParameterNames(this.SelectedDrive.IpAddress);
+            List<Object> parameterList = this.projectArchiveSvcFactoryProvider.ProjectArchiveSvcFactory.CreateDriveParameterService().GetAllParameterNames(this.SelectedDrive.IpAddress).Cast<Object>().ToList();
             
             ParameterBrowserVM parameterBrowserVM = new ParameterBrowserVM(parameterList);
             ParameterBrowserCW parameterBrowser = new ParameterBrowserCW();

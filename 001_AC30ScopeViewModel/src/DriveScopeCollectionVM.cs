@@ -12,14 +12,12 @@ using AC30Scope.Views;
 using Seldelio.Common.Command;
 using ProjectArchiveSvc;
 using SciChart.Charting;
-using SciChart.Charting.ChartModifiers;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.ViewportManagers;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Visuals.Events;
-using SciChart.Charting.Visuals.RenderableSeries;
 using SciChart.Data.Model;
 
 namespace AC30Scope.ViewModel
@@ -334,7 +332,7 @@ namespace AC30Scope.ViewModel
         {
             if (ShowTimeWindow)
             {
-                TimeWindowSecs = e.NewVisibleRange.Diff.TotalSeconds;
+                TimeWindowSecs = ((TimeSpan)e.NewVisibleRange.Diff).TotalSeconds;
             }
         }
 

@@ -9,12 +9,9 @@ using Seldelio.Common.Command;
 using System.ComponentModel;
 
 using SciChart.Data.Model;
-using SciChart.Core.Model;
 using SciChart.Charting.Model.ChartSeries;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.Model;
-using SciChart.Charting.Visuals.RenderableSeries;
-using SciChart.Charting.Visuals.Annotations;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Data.Numerics;
 using SciChart.Charting.Model.DataSeries;
@@ -102,9 +99,9 @@ namespace AC30Scope.ViewModel
                 // at least two samples, or the indexing below throws.
                 IDriveScope1 driveScope = sender as IDriveScope1;
                 TimeBaseStart = driveScope.ChartDataCollection[0][0].TimeStamp;
-                // Resolution is the first timestamp minus the second. With 50 ms and 40 ms the
-                // result is 10 ms.
-                TimeBaseResolution = TimeBaseStart - driveScope.ChartDataCollection[0][1].TimeStamp;
+                // Samples come oldest first, so resolution is the second timestamp minus the
+                // first. With 40 ms and 50 ms the result is 10 ms.
+                TimeBaseResolution = driveScope.ChartDataCollection[0][1].TimeStamp - TimeBaseStart;
                 this.timeBaseInformationCaptured = true;
             }
         }

@@ -9,17 +9,11 @@ using Seldelio.Common.Command;
 using ProjectArchiveSvc;
 using SciChart.Charting.Visuals;
 using SciChart.Charting.ViewportManagers;
-using SciChart.Charting.Visuals.RenderableSeries;
-using SciChart.Charting.ChartModifiers;
-using SciChart.Charting.Visuals.InjectionServices;
 using SciChart.Charting.Visuals.Axes;
 using SciChart.Charting.Model.DataSeries;
-using SciChart.Data.Utility;
 using SciChart.Data.Model;
 using SciChart.Data.Numerics;
 using SciChart.Charting.Visuals.Events;
-using SciChart.Charting.NumericProvider;
-using SciChart.Charting.Common.Extensions;
 using Seldelio.Common;
 
 namespace AC30Scope.ViewModel

@@ -68,8 +68,8 @@ namespace FactoryClass
 
         public IDriveParameterService CreateDriveParameterService()
         {
-            //Only create the drive scope parameter service.
-            return new HttpProjectArchiveSvc.DriveScopeParameterService();
+            //Only create the drive parameter service.
+            return new HttpProjectArchiveSvc.DriveParameterService();
         }
 
 

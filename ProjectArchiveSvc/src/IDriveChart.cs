@@ -15,6 +15,12 @@ namespace ProjectArchiveSvc
         bool ScopeCapturing { get; }
 
         /// <summary>
+        /// The drive charted, and the tags of the parameters charted, one channel each.
+        /// </summary>
+        ISimpleDriveInfo1 Drive { get; set; }
+        List<long> ParameterTags { get; set; }
+
+        /// <summary>
         /// The samples gathered since the last DataCaptured, one list per channel, oldest first.
         /// </summary>
         List<List<IChartDataObject>> ChartDataCollection { get; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace ProjectArchiveSvc
 {
@@ -7,6 +8,15 @@ namespace ProjectArchiveSvc
     /// </summary>
     public interface IDriveFirmwareManager : IDisposable
     {
+        /// <summary>
+        /// The firmware files in the manager's folder; empty when the folder does not exist.
+        /// </summary>
+        List<IFirmwareFile1> FirmwareFiles { get; }
+
+        /// <summary>
+        /// An upgrader for the drive selected in the manager's browser, or null when none is.
+        /// </summary>
+        IFirmwareUpgrader CreateFirmwareUpgrader();
     }
 
     /// <summary>
@@ -14,6 +24,11 @@ namespace ProjectArchiveSvc
     /// </summary>
     public interface IFirmwareUpgrader
     {
+        DriveState DriveState { get; }
+        FwUpgraderState FwUpgraderState { get; }
+
+        bool GotoBootMode(bool waitForBootMode);
+        void SendFwStream(IFirmwareFile1 selectedFirmwareFile);
     }
 
     /// <summary>

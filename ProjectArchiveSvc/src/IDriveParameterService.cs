@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Xml;
@@ -27,5 +28,10 @@ namespace ProjectArchiveSvc
 
     public interface IDriveParameterService3 : IDriveParameterService2
     {
+        object GetParameterValue(IPAddress ipaddress, long tag);
+        object GetParameterValueWithTimeStamp(IPAddress ipaddress, long tag, out TimeSpan timeStamp);
+        object GetEnumParameterValueInEnglish(IPAddress ipaddress, long tag);
+        List<string> GetEnumParameterValues(IPAddress ipaddress, long tag);
+        IParameterValueInfoCollection GetParameterValueInfos(IPAddress ipaddress, List<long> tagList);
     }
 }

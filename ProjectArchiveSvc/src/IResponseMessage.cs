@@ -1,3 +1,5 @@
+using System.Net;
+
 namespace ProjectArchiveSvc
 {
     /// <summary>
@@ -6,7 +8,16 @@ namespace ProjectArchiveSvc
     public interface IResponseMessage
     {
         char MsgCode { get; }
+        byte[] MacId { get; }
         string MacIdString { get; }
+        IPAddress IpAddress { get; }
+        IPAddress Subnet { get; }
+        IPAddress Gateway { get; }
+        string ShortName { get; }
+        bool DhcpEnabledAutoFlag { get; }
+        bool AutoIPEnabledAutoFlag { get; }
+        bool TamperProofSet { get; }
         string FwVersion { get; }
+        byte DriveType { get; }
     }
 }

@@ -137,6 +137,11 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
 
         void ping_PingCompleted(object sender, PingCompletedEventArgs e)
         {
+            // A confirmed boot mode is kept, as GotoBootMode reports it; the ping changes nothing
+            // then.
+            if (FwUpgraderState == FwUpgraderState.BootModeConfirmed)
+                return;
+
             if (e.Reply != null && e.Reply.Status == IPStatus.Success)
                 FwUpgraderState = FwUpgraderState.BootReply;
             else
@@ -226,8 +231,10 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                 if (result == asynResult && tcpClient.Connected)
                 {
                     tcpStream = tcpClient.GetStream();
-                    StartListeningThread();
+                    // The packet for the state so far goes before the listener starts, so a state
+                    // byte that arrives at once does not get its packet sent twice.
                     SendNextDriveMessage();
+                    StartListeningThread();
                 }
             }
             catch (Exception e) { RaiseTcpMessage(e.Message); }
