@@ -854,6 +854,7 @@ namespace AC30Scope.ViewModel
             SendCloseRequestIfNoScopes();
 
             OnPropertyChanged("IsMultiScope");
+            OnPropertyChanged("ShowStartStopButtons");
         }
 
         private void SendCloseRequestIfNoScopes()
@@ -894,6 +895,7 @@ namespace AC30Scope.ViewModel
             }
 
             OnPropertyChanged("IsMultiScope");
+            OnPropertyChanged("ShowStartStopButtons");
         }
 
         public ICommand PrintChartCommand
