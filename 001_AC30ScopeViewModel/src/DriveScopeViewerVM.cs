@@ -474,21 +474,18 @@ namespace AC30Scope.ViewModel
         }
 
         /// <summary>
-        /// Series are grouped by scope in Scopes.Values order, and by ChannelNo within each scope.
-        /// The X and Y lists stay parallel, so index i is the same channel in both. Channels whose
-        /// ScopeId matches no scope are not saved.
+        /// The viewer has no drive scopes: its series are saved in the order of its channels, the
+        /// order of the multi-drive scope's ChannelCollection, with which the file pairs them. The
+        /// X and Y lists stay parallel, so index i is the same channel in both.
         /// </summary>
         public void SaveScopeData()
         {
             List<System.Collections.IList> xValuesVals = new List<System.Collections.IList>();
             List<System.Collections.IList> yValues = new List<System.Collections.IList>();
-            foreach (var scope in multiDriveScope.Scopes.Values)
+            foreach (ChannelDataVM channel in ChannelDataVMCollection)
             {
-                foreach (ChannelDataVM channel in ChannelDataVMCollection.Where(c =>c.ScopeId == scope.ScopeId).OrderBy(c =>c.ChannelNo))
-                {
-                    xValuesVals.Add(channel.DataSeries.XValues);
-                    yValues.Add(channel.DataSeries.YValues);
-                }
+                xValuesVals.Add(channel.DataSeries.XValues);
+                yValues.Add(channel.DataSeries.YValues);
             }
             multiDriveScope.SaveScopeDataToFile(xValuesVals, yValues);
         }

@@ -69,6 +69,12 @@ namespace AC30Scope
             {
                 foreach (IChartDataObject sample in chartData[names[column]])
                 {
+                    // A gap in a line (NaN) is no sample: it stands at the time of the sample
+                    // before it.
+                    if (sample.Value.HasValue && float.IsNaN(sample.Value.Value))
+                    {
+                        continue;
+                    }
                     float?[] row;
                     if (!rows.TryGetValue(sample.TimeStamp, out row))
                     {

@@ -29,12 +29,10 @@ namespace ProjectArchiveSvc
 
     public interface IMultiDriveScope1 : IMultiDriveScope
     {
-        void SaveScopeDataToFile();
     }
 
     public interface IMultiDriveScope2 : IMultiDriveScope1
     {
-        ISaveScopeDataManager SaveScopeDataManager { get; }
     }
 
     public interface IMultiDriveScope3 : IMultiDriveScope2

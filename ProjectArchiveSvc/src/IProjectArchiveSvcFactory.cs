@@ -11,7 +11,6 @@ namespace ProjectArchiveSvc
         IDriveParameterService CreateDriveParameterService();
         IMultiDriveScope CreateMultiDriveScope();
         IDriveChart CreateDriveChart();
-        IDriveScope CreateDriveScope();
     }
 
     public interface IProjectArchiveSvcFactory1 : IProjectArchiveSvcFactory

@@ -11,7 +11,6 @@ namespace ProjectArchiveSvc
         uint SampleNumber { get; set; }
         uint SamplingNumber { get; set; }
         decimal SampleRateInMs { get; }
-        decimal StackFrequencykHz { get; }
         TimeTickEnum TimeTick { get; set; }
         TriggerModeEnum TriggerMode { get; set; }
         TriggerDirectionEnum TriggerDirection { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading;
@@ -65,9 +66,9 @@ namespace AC30Scope.Tests
         public void SelectingADriveListsItsSettingsAndRaisesOnDriveSelected()
         {
             browser.FindDrives();
-            ISimpleDriveInfo3 drive = WaitForDrive(fixture.Drive1.MacIdString);
+            ISimpleDriveInfo3 drive = WaitForDrive(Drive2.MacIdString);
             bool raised = false;
-            EventHandler handler = (s, e) => raised = browser.SelectedDriveAllSettingsKVP.Count > 0;
+            EventHandler handler = (s, e) => raised = browser.SelectedDriveAllSettingsKVP.Contains(new KeyValuePair<string, string>("MacIdString", Drive2.MacIdString));
             browser.OnDriveSelected += handler;
             try
             {
@@ -80,9 +81,8 @@ namespace AC30Scope.Tests
 
             Assert.True(raised);
             var settings = browser.SelectedDriveAllSettingsKVP.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
-            Assert.Equal("Drive1", settings["DriveName"]);
-            Assert.Equal("127.0.0.2", settings["IpAddress"]);
-            Assert.Equal(fixture.Drive1.MacIdString, settings["MacIdString"]);
+            Assert.Equal("Drive2", settings["DriveName"]);
+            Assert.Equal("127.0.0.3", settings["IpAddress"]);
             Assert.Equal("255.0.0.0", settings["Subnet"]);
             // Firmware 1.12 is past 1.11, so the drive's file browser is supported.
             Assert.Equal("True", settings["FileBrowserSupported"]);
@@ -114,8 +114,9 @@ namespace AC30Scope.Tests
                 drive.Gateway = IPAddress.Parse("127.0.0.1");
                 browser.UpdateDriveSettings(drive, DrivesFixture.Drive2Address, true);
 
+                // A new reply, not the info changed above.
                 Assert.True(WaitFor(() => browser.DriveList.ToArray().Cast<ISimpleDriveInfo3>()
-                    .Any(d => d.MacIdString == Drive2.MacIdString && d.IpAddress.Equals(newAddress) && d.DriveName == "Renamed")));
+                    .Any(d => !ReferenceEquals(d, drive) && d.MacIdString == Drive2.MacIdString && d.IpAddress.Equals(newAddress) && d.DriveName == "Renamed")));
                 Assert.Equal(newAddress, Drive2.IpAddress);
                 Assert.Equal(IPAddress.Parse("127.0.0.1"), Drive2.Gateway);
                 Assert.True(Drive2.SettingsSaved);

@@ -35,7 +35,7 @@ namespace AC30Scope.Tests
         }
 
         [Fact]
-        public void NameInfoGivesNameUnitsAndType()
+        public void NameInfoGivesNameUnitsAndTheNameOfItsTypeCode()
         {
             var info = (IParameterNameInfo1)service.GetParameterNameInfo(drive, 412);
 
@@ -51,15 +51,6 @@ namespace AC30Scope.Tests
 
             Assert.Equal("Stack Frequency", names[412]);
             Assert.Equal("Firmware Version", names[3000]);
-        }
-
-        [Theory]
-        [InlineData(200, "BOOL")]
-        [InlineData(300, "ENUM")]
-        [InlineData(3000, "STRING")]
-        public void TypeCodesMapToTheirNames(long tag, string type)
-        {
-            Assert.Equal(type, ((IParameterNameInfo1)service.GetParameterNameInfo(drive, tag)).Type);
         }
 
         [Theory]

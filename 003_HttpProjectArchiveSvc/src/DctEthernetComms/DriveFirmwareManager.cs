@@ -33,7 +33,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                 if (!Directory.Exists(firmwareFolder))
                     return new List<IFirmwareFile1>();
 
-                return Directory.GetFiles(firmwareFolder).OrderBy(f => f).Select(f => (IFirmwareFile1)new FirmwareFile(f)).ToList();
+                return Directory.GetFiles(firmwareFolder).Select(f => (IFirmwareFile1)new FirmwareFile(f)).ToList();
             }
         }
 
