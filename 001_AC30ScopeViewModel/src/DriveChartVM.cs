@@ -7,6 +7,7 @@ using System.ComponentModel;
 using ProjectArchiveSvc;
 using System.Windows.Input;
 using AC30Scope.Views;
+using HttpProjectArchiveSvc;
 
 namespace AC30Scope.ViewModel
 {
@@ -77,18 +78,24 @@ namespace AC30Scope.ViewModel
             this.OnPropertyChanged("WebServerEnabled");
         }
 
+        static readonly List<System.Windows.Media.Color> colorList = new List<System.Windows.Media.Color>() 
+            { System.Windows.Media.Colors.Red, System.Windows.Media.Colors.Blue, System.Windows.Media.Colors.Green, System.Windows.Media.Colors.Purple };
+
         /// <summary>
-        /// Colours are assigned by position from a fixed list: red, blue, green, then purple. This
-        /// expects at most four chart entries and at least as many items in ChannelDataVMCollection
-        /// as in ChartDataCollection.
+        /// Each channel gets its new samples, and its colour by position from a fixed list: red,
+        /// blue, green, then purple. This expects at most four chart entries and at least as many
+        /// items in ChannelDataVMCollection as in ChartDataCollection.
         /// </summary>
         private void DriveScope_DataCaptured(object sender, EventArgs e)
         {
-            List<System.Windows.Media.Color> colorList = new List<System.Windows.Media.Color>() 
-            { System.Windows.Media.Colors.Red, System.Windows.Media.Colors.Blue, System.Windows.Media.Colors.Green, System.Windows.Media.Colors.Purple };
-            for (int i = 0; i < driveChart.ChartDataCollection.Count; i++)
+            List<List<IChartDataObject>> chartDataCollection = driveChart.ChartDataCollection;
+            for (int i = 0; i < chartDataCollection.Count; i++)
             {
                 ChannelDataVMCollection[i].Color = colorList[i];
+                foreach (IChartDataObject chartDataObject in chartDataCollection[i])
+                {
+                    ChannelDataVMCollection[i].AddSeriesData(chartDataObject, false, false);
+                }
             }
         }
 
@@ -129,6 +136,7 @@ namespace AC30Scope.ViewModel
 
         public void StartScope()
         {
+            this.driveChart.Drive = this.SelectedDrive;
             this.driveChart.StartCapture();
         }
 
@@ -206,7 +214,8 @@ namespace AC30Scope.ViewModel
         /// <summary>
         /// Needs SelectedDrive to be set, since its IpAddress is used to fetch every parameter
         /// name. ShowDialog blocks until the browser closes, so SelectedParameter is read as the
-        /// final choice.
+        /// final choice. The chosen parameter becomes the chart's next channel: its tag and its
+        /// channel view model go in at the same position, so DataCaptured pairs them.
         /// </summary>
         public void SelectParameter()
         {
@@ -219,15 +228,23 @@ namespace AC30Scope.ViewModel
             parameterBrowser.ShowDialog();
             if (parameterBrowserVM.SelectedParameter != null)
             {
-                System.Windows.MessageBox.Show(parameterBrowserVM.SelectedParameter.ToString());
+                KeyValuePair<long, string> parameter = (KeyValuePair<long, string>)parameterBrowserVM.SelectedParameter;
+                ScopeChannel scopeChannel = new ScopeChannel() { Index = (uint)ChannelDataVMCollection.Count, ParameterTag = (uint)parameter.Key, Name = parameter.Value, ParentDriveName = this.SelectedDrive.DriveName, Color = colorList[ChannelDataVMCollection.Count] };
+                ChannelDataVM channelDataVM = new ChannelDataVM(0, scopeChannel);
+                DriveScopeVM.SetChannelDataSeries(scopeChannel, channelDataVM);
+                this.driveChart.ParameterTags.Add(parameter.Key);
+                this.ChannelDataVMCollection.Add(channelDataVM);
             }
         }
 
+        /// <summary>
+        /// The colour list, and so the chart, holds four channels.
+        /// </summary>
         bool CanSelectParameter
         {
             get
             {
-                return true;
+                return ChannelDataVMCollection.Count < colorList.Count;
             }
         }
         RelayCommand zoomFullCommand;

@@ -359,8 +359,13 @@ namespace AC30Scope.ViewModel
             CommandManager.InvalidateRequerySuggested();
         }
 
+        /// <summary>
+        /// The combined channel list is rebuilt, as when a scope is added or removed, so it holds
+        /// the scope's new channels.
+        /// </summary>
         void DriveScopeVM_ScopeChannelsChanged(object sender, EventArgs e)
         {
+            ClearChannelData();
             OnPropertyChanged("YAxes");
         }
 
@@ -517,8 +522,8 @@ namespace AC30Scope.ViewModel
 
         /// <summary>
         /// Discards all captured points of every channel, not only the ones that changed. That is
-        /// why adding or removing a scope loses the recorded data. The cache is then rebuilt on the
-        /// next read of ChannelDataVMCollection.
+        /// why adding or removing a scope, or changing a scope's channels, loses the recorded data.
+        /// The cache is then rebuilt on the next read of ChannelDataVMCollection.
         /// </summary>
         private void ClearChannelData()
         {
@@ -839,7 +844,8 @@ namespace AC30Scope.ViewModel
 
         /// <summary>
         /// The event and Y axes are removed before the view model is disposed, so the chart no
-        /// longer refers to a disposed scope.
+        /// longer refers to a disposed scope. A remaining scope is then the selected one, as
+        /// AddScope selects the scope that it adds.
         /// </summary>
         public void RemoveScope(DriveScopeVM driveScopeVM)
         {
@@ -848,6 +854,7 @@ namespace AC30Scope.ViewModel
             multiDriveScope.RemoveScope(driveScopeVM.DriveScope);
             DriveScopeViewModels.Remove(driveScopeVM);
             driveScopeVM.Dispose();
+            SelectedDriveScopeVM = DriveScopeViewModels.FirstOrDefault();
 
             ClearChannelData();
 

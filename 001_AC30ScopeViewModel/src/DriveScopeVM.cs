@@ -216,6 +216,19 @@ namespace AC30Scope.ViewModel
         /// </summary>
         internal void InstantiateChannelDataSeries(IScopeChannel3 scopeChannel, ChannelDataVM channelDataVM)
         {
+            SetChannelDataSeries(scopeChannel, channelDataVM);
+
+            this.ChannelDataVMCollection.Add(channelDataVM);
+
+            this.YAxes.Add(channelDataVM.YAxis);
+        }
+
+        /// <summary>
+        /// Gives the channel its data series, named after its drive, name and units, and its
+        /// resampling; the drive chart sets its channels' series the same way.
+        /// </summary>
+        internal static void SetChannelDataSeries(IScopeChannel3 scopeChannel, ChannelDataVM channelDataVM)
+        {
             channelDataVM.DataSeries = new XyDataSeries<TimeSpan, double>() as IDataSeries; // IMPORTANT must be IDataSeries or performance is bad
 
             // The scope channel must also implement IScopeChannel1 for Units. A " (units)" suffix
@@ -236,10 +249,6 @@ namespace AC30Scope.ViewModel
             }
 
             channelDataVM.ResamplingMode = ResamplingMode.Auto;
-
-            this.ChannelDataVMCollection.Add(channelDataVM);
-
-            this.YAxes.Add(channelDataVM.YAxis);
         }
 
         public ICommand EditScopeTriggerCommand
