@@ -8,6 +8,7 @@ using ProjectArchiveSvc;
 using System.Windows.Input;
 using AC30Scope.Views;
 using HttpProjectArchiveSvc;
+using SciChart.Charting.Visuals.Axes;
 
 namespace AC30Scope.ViewModel
 {
@@ -20,6 +21,8 @@ namespace AC30Scope.ViewModel
     {
         string errorMessage;
         readonly ObservableCollection<ChannelDataVM> channelDataVMCollection = new ObservableCollection<ChannelDataVM>();
+        readonly TimeSpanAxis xAxis = new TimeSpanAxis();
+        readonly AxisCollection yAxes = new AxisCollection();
         public ObservableCollection<ChannelDataVM> ChannelDataVMCollection
         {
             get
@@ -27,6 +30,26 @@ namespace AC30Scope.ViewModel
                 return channelDataVMCollection;
             }
         }
+
+        public TimeSpanAxis XAxis
+        {
+            get
+            {
+                return xAxis;
+            }
+        }
+
+        /// <summary>
+        /// The Y axis of each channel, added with it by SelectParameter.
+        /// </summary>
+        public AxisCollection YAxes
+        {
+            get
+            {
+                return yAxes;
+            }
+        }
+
         public string ErrorMessage
         {
             get
@@ -234,6 +257,7 @@ namespace AC30Scope.ViewModel
                 DriveScopeVM.SetChannelDataSeries(scopeChannel, channelDataVM);
                 this.driveChart.ParameterTags.Add(parameter.Key);
                 this.ChannelDataVMCollection.Add(channelDataVM);
+                this.YAxes.Add(channelDataVM.YAxis);
             }
         }
 
@@ -276,7 +300,8 @@ namespace AC30Scope.ViewModel
         }
 
         /// <summary>
-        /// A size of 1 by 1 stands for the full, unzoomed view.
+        /// A size of 1 by 1 stands for the full, unzoomed view. The chart window zooms to the
+        /// extents of the data whenever ZoomLevel is set.
         /// </summary>
         public void ZoomFull()
         {

@@ -66,6 +66,24 @@ namespace SciChart.Charting.Visuals
             set { SetValue(ViewportManagerProperty, value); }
         }
 
+        /// <summary>
+        /// Sets the X axis and every Y axis to the range that shows all of their data.
+        /// </summary>
+        public void ZoomExtents()
+        {
+            if (XAxis != null)
+            {
+                XAxis.VisibleRange = XAxis.GetMaximumRange();
+            }
+            if (YAxes != null)
+            {
+                foreach (IAxis axis in YAxes)
+                {
+                    axis.VisibleRange = axis.GetMaximumRange();
+                }
+            }
+        }
+
         private static void OnXAxisChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             SetParentSurface((IAxis)e.OldValue, null);
