@@ -262,13 +262,14 @@ namespace AC30Scope.ViewModel
         }
 
         /// <summary>
-        /// The colour list, and so the chart, holds four channels.
+        /// Needs a selected drive to list its parameters. The colour list, and so the chart, holds
+        /// four channels.
         /// </summary>
         bool CanSelectParameter
         {
             get
             {
-                return ChannelDataVMCollection.Count < colorList.Count;
+                return SelectedDrive != null && ChannelDataVMCollection.Count < colorList.Count;
             }
         }
         RelayCommand zoomFullCommand;

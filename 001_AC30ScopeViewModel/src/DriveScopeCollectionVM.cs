@@ -726,7 +726,9 @@ namespace AC30Scope.ViewModel
                 foreach (ChannelDataVM channelDataVM in ChannelDataVMCollection)
                 {
                     IRange range = channelDataVM.YAxis.GetMaximumRange();
-                    if (channelDataVM.AutoZoom)
+                    // A manual channel with no visible range yet takes the full data range, as in
+                    // the All branch.
+                    if (channelDataVM.AutoZoom || channelDataVM.YAxis.VisibleRange == null)
                     {
                         channelDataVM.YAxis.VisibleRange = range;
                     }
@@ -998,9 +1000,14 @@ namespace AC30Scope.ViewModel
                 }
             }
 
-            printService.ExportToExcel(chartData);
-
-            Thread.CurrentThread.CurrentCulture = originalCulture;
+            try
+            {
+                printService.ExportToExcel(chartData);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = originalCulture;
+            }
         }
 
         private bool CanExportChartToExcel
@@ -1085,8 +1092,8 @@ namespace AC30Scope.ViewModel
 
         #region IDisposable Support
         /// <summary>
-        /// Detaches DataCaptured and drops the scope reference, so later batches no longer reach
-        /// this view model.
+        /// Detaches DataCaptured and ScopeCaptureStopped and drops the scope reference, so later
+        /// batches and stops no longer reach this view model.
         /// </summary>
         public void Dispose()
         {
@@ -1099,6 +1106,7 @@ namespace AC30Scope.ViewModel
             if (multiDriveScope != null)
             {
                 multiDriveScope.DataCaptured -= MultiDriveScope_DataCaptured;
+                multiDriveScope.ScopeCaptureStopped -= MultiDriveScope_ScopeCaptureStopped;
                 multiDriveScope = null;
             }
 

@@ -1163,11 +1163,14 @@ namespace AC30Scope.ViewModel
         #endregion
 
         /// <summary>
-        /// Disposes and drops every channel view model, then detaches from all four drive scope
-        /// events so the scope no longer calls into this instance.
+        /// Disposes and drops every channel view model, stops a pending parameter search, then
+        /// detaches from all four drive scope events so the scope no longer calls into this
+        /// instance.
         /// </summary>
         public void Dispose()
         {
+            parameterSearchDelay.Stop();
+
             // dispose of all the UI bound data objects
             foreach (ChannelDataVM channelDataVM in this.ChannelDataVMCollection)
             {
@@ -1186,16 +1189,16 @@ namespace AC30Scope.ViewModel
 
         /// <summary>
         /// Two view models count as equal when their drive scopes report the same parent drive IP
-        /// address. Neither argument may be null.
+        /// address, and then have the same hash code. Neither argument may be null.
         /// </summary>
         public bool Equals(DriveScopeVM x, DriveScopeVM y)
         {
-            return x.DriveScope.ParentDriveIpAddress == y.DriveScope.ParentDriveIpAddress;
+            return x.DriveScope.ParentDriveIpAddress.Equals(y.DriveScope.ParentDriveIpAddress);
         }
 
         public int GetHashCode(DriveScopeVM obj)
         {
-            return obj.GetHashCode();
+            return obj.DriveScope.ParentDriveIpAddress.GetHashCode();
         }
 
 

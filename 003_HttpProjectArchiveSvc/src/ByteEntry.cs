@@ -24,8 +24,7 @@ namespace HttpProjectArchiveSvc
 
     public override string ToString()
     {
-      // Values is a list, so this prints its type name, not the numbers.
-      return this.TimeStamp + " : " + this.Values;
+      return this.TimeStamp + " : " + string.Join(", ", this.Values);
     }
 
     #region IComparable Members
@@ -60,8 +59,10 @@ namespace HttpProjectArchiveSvc
 
     public object Clone()
     {
-      // Shallow copy: the clone shares the same Values list.
-      return this.MemberwiseClone();
+      // The clone gets its own copy of the Values list.
+      ByteEntry clone = (ByteEntry)this.MemberwiseClone();
+      clone.Values = new List<float>(this.Values);
+      return clone;
     }
 
     #endregion

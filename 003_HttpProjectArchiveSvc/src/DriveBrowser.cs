@@ -18,6 +18,11 @@ namespace HttpProjectArchiveSvc
 	    /// </summary>
 	    private static readonly object _driveListLocker = new object();
 
+	    /// <summary>
+	    /// The browsers that use the shared manager; the last one to be disposed disposes it.
+	    /// </summary>
+	    private static int browserCount;
+
 		private ThreadSafeObservableCollection<ISimpleDriveInfo> driveList;
 		private ISimpleDriveInfo selectedDrive;
 		private IDriveParameterService1 parameterSvc;
@@ -100,6 +105,7 @@ namespace HttpProjectArchiveSvc
 			this.parameterSvc = parameterSvc;
 			driveList = new ThreadSafeObservableCollection<ISimpleDriveInfo>();
 			seldelioUdpClientManager = SeldelioUdpClientManager.Instance;
+			System.Threading.Interlocked.Increment(ref browserCount);
 			seldelioUdpClientManager.UdpMessageReceived += new EventHandler<MessageReceivedEventArgs>(SeldelioUdpClientManager_UdpMessageReceived);
 		}
 
@@ -196,10 +202,10 @@ namespace HttpProjectArchiveSvc
 		    try
 		    {
 		        // Only the first two dot-separated parts are used. For example, "1.12.3" becomes
-		        // 1.12, whose minor part 12 is above 11, so the method returns true. Input that
-		        // cannot be parsed counts as not supported.
+		        // 1.12, whose minor part 12 is above 11, so the method returns true, as it does for
+		        // any major version above 1. Input that cannot be parsed counts as not supported.
 		        var cleanVersion = Version.Parse(fwVersion.Split('.')[0] + "." + fwVersion.Split('.')[1]);
-		        if (cleanVersion.Minor > 11)
+		        if (cleanVersion.Major > 1 || cleanVersion.Minor > 11)
                     return true;
             }
 		    catch{}
@@ -209,9 +215,11 @@ namespace HttpProjectArchiveSvc
 
 		public void Dispose()
 		{
-			// Unsubscribes before disposing the shared singleton manager.
+			// Unsubscribes, and disposes the shared singleton manager only when no other browser
+			// uses it.
 			seldelioUdpClientManager.UdpMessageReceived -= SeldelioUdpClientManager_UdpMessageReceived;
-			seldelioUdpClientManager.Dispose ();
+			if (System.Threading.Interlocked.Decrement(ref browserCount) == 0)
+				seldelioUdpClientManager.Dispose ();
 		}
 	}
 }

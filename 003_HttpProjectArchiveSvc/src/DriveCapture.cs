@@ -172,21 +172,22 @@ namespace HttpProjectArchiveSvc
 
         /// <summary>
         /// One batched request for all the tags, made into one entry: the drive's time stamp and
-        /// one value per tag. Null when the drive does not answer for every tag.
+        /// one value per tag. Null when the drive gives no value for any tag.
         /// </summary>
         private ByteEntry Poll(IPAddress ipAddress, List<long> tags)
         {
             List<IParameterValueInfo> values;
             try
             {
-                // A drive that does not answer leaves the service nothing to read, and it throws.
+                // A drive that does not answer gives the invalid parameter, with no value, for every
+                // tag; a reply that is not JSON makes the service throw.
                 values = parameterService.GetParameterValueInfosWithTimeStamp(ipAddress, tags).ParameterList;
             }
             catch (Exception)
             {
                 return null;
             }
-            if (values.Count == 0 || values.Count != tags.Count)
+            if (values.Count != tags.Count || values.All(v => v.Value == null))
                 return null;
 
             ByteEntry entry = new ByteEntry(((IParameterValueInfo1)values[0]).Time_Stamp);

@@ -104,9 +104,9 @@ namespace HttpProjectArchiveSvc
 
 
                     MemoryStream ms = new MemoryStream ();
-                    // ASCII encoding turns every non-ASCII character of the menu text into '?'
-                    // before the XML is loaded.
-                    byte[] browserBytes = System.Text.Encoding.ASCII.GetBytes (responseStr);
+                    // UTF-8, which the reader below takes by default, keeps the non-ASCII characters
+                    // of the menu text.
+                    byte[] browserBytes = System.Text.Encoding.UTF8.GetBytes (responseStr);
                     ms.Write (browserBytes, 0, browserBytes.Length);
                     ms.Position = 0;
                     StreamReader browserReader = new StreamReader (ms);
@@ -287,9 +287,9 @@ namespace HttpProjectArchiveSvc
         {
             try
             {
-                // The value is placed into the query string as given, without URL encoding. Every
-                // error, including an HTTP failure, is ignored.
-                HttpWebRequest request = HttpFactory.CreateGet(new Uri(String.Format(SET_PARAMETER_VALUE, ipaddress.ToString(), tag.ToString(), value)));
+                // The value is URL-encoded into the query string. Every error, including an HTTP
+                // failure, is ignored.
+                HttpWebRequest request = HttpFactory.CreateGet(new Uri(String.Format(SET_PARAMETER_VALUE, ipaddress.ToString(), tag.ToString(), Uri.EscapeDataString(value))));
                 string response = GetResponse(request);
             }
             catch {}
@@ -378,10 +378,11 @@ namespace HttpProjectArchiveSvc
             int howManyGroupOfTags = (int)Math.Ceiling(tempTagList.Count / (decimal)(MAX_NO_PARAMS_PER_REQUEST)); //get size based on max param bust.
             for(int i = 0; i < howManyGroupOfTags; i++)
             {
-                // The result of a batch may be null if the response could not be parsed. In that
-                // case AddParameters gets s.ParameterList from a null object and throws.
-                IParameterValueInfoCollection s = GetBatchOfParameterValueInfos(ipaddress, tempTagList.Take(MAX_NO_PARAMS_PER_REQUEST).ToList(), withTimeStamp);
-                collection.AddParameters(s.ParameterList);
+                // The result of a batch is null when the drive sent nothing; its tags then get the
+                // invalid parameter, so the values stay in the order of the tags.
+                List<long> batchOfTags = tempTagList.Take(MAX_NO_PARAMS_PER_REQUEST).ToList();
+                IParameterValueInfoCollection s = GetBatchOfParameterValueInfos(ipaddress, batchOfTags, withTimeStamp);
+                collection.AddParameters(s != null ? s.ParameterList : batchOfTags.ConvertAll(tag => (IParameterValueInfo)ParameterValueInfoCollection.GetInvalidParameter(tag)));
 
                 if(tempTagList.Count >= MAX_NO_PARAMS_PER_REQUEST)
                     tempTagList.RemoveRange(0, MAX_NO_PARAMS_PER_REQUEST);
@@ -398,12 +399,12 @@ namespace HttpProjectArchiveSvc
             int num = 0;
             foreach (var tag in batchOfTags)
             {
-                // Builds "n0=a&n1=b&..." with indices that start at 0 in every batch. Timestamped
-                // reads add 10000 to each tag, and plain reads send the tag unchanged.
+                // Builds "n0=a&n1=b&..." with indices that start at 0 in every batch. Values are
+                // asked for with a 10000 offset on each tag, with or without the time stamp.
                 if(withTimeStamp)
                     tagString = tagString + "n" + num.ToString() + "=" + (tag + 10000).ToString() + "&";
                 else
-                    tagString = tagString + "n" + num.ToString() + "=" + tag.ToString() + "&";
+                    tagString = tagString + "n" + num.ToString() + "=" + (tag + 10000).ToString() + "&";
 
                 num++;
             }

@@ -8,9 +8,8 @@ using ProjectArchiveSvc;
 namespace HttpProjectArchiveSvc
 {
     /// <summary>
-    /// A parameter's value as a drive's get_params.json sends it (asked for as tag + 10000, or as
-    /// the tag itself): the value, the English text Eng of an enumerated value, and the drive's
-    /// time stamp.
+    /// A parameter's value as a drive's get_params.json sends it (asked for as tag + 10000): the
+    /// value, the English text Eng of an enumerated value, and the drive's time stamp.
     /// </summary>
     public class ParameterValueInfo : IParameterValueInfo2
     {

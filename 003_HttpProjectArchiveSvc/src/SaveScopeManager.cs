@@ -40,10 +40,9 @@ namespace HttpProjectArchiveSvc
                 SavedChannelSetupCollection col;
                 // A missing or unreadable file is swallowed by the empty catch, so the previous
                 // list and selection stay as they were. Until the first successful read,
-                // savedChannelSetups stays null.
-                FileStream fs = new FileStream(setupFileName, FileMode.Open);
-                col = (SavedChannelSetupCollection)x.Deserialize(fs);
-                fs.Close();
+                // savedChannelSetups stays null. The file is closed whether or not it reads.
+                using (FileStream fs = new FileStream(setupFileName, FileMode.Open))
+                    col = (SavedChannelSetupCollection)x.Deserialize(fs);
 
                 savedChannelSetups = col.ScopeChannelSetups.Cast<ProjectArchiveSvc.ISaveChannelSetup>().ToList();
                 // An empty file leaves no selection.
@@ -72,20 +71,20 @@ namespace HttpProjectArchiveSvc
                 try
                 {
                     XmlSerializer x = new XmlSerializer(typeof(SavedChannelSetupCollection));
-                    FileStream fs = new FileStream(setupFileName, FileMode.Open);
-                    col = (SavedChannelSetupCollection)x.Deserialize(fs);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(setupFileName, FileMode.Open))
+                        col = (SavedChannelSetupCollection)x.Deserialize(fs);
                 }
                 catch
                 {
                 }
+                // The selected setup is taken out of the file's contents, so setups added to the
+                // file since the last read are kept; the in-memory list stands in for a file that
+                // cannot be read.
                 if (col == null)
-                    col = new SavedChannelSetupCollection();
-
-                // The in-memory list replaces the file's contents, so any setups added to the file
-                // since the last read are lost.
-                col.ScopeChannelSetups = itemsToKeep;
-                savedChannelSetups = itemsToKeep.Cast<ProjectArchiveSvc.ISaveChannelSetup>().ToList();
+                    col = new SavedChannelSetupCollection() { ScopeChannelSetups = itemsToKeep };
+                else
+                    col.ScopeChannelSetups.RemoveAll(c => c.Id == SelectedSavedChannelSetup.Id);
+                savedChannelSetups = col.ScopeChannelSetups.Cast<ProjectArchiveSvc.ISaveChannelSetup>().ToList();
 
                 XmlSerializer x1 = new XmlSerializer(typeof(SavedChannelSetupCollection));
                 // StreamWriter truncates the file, so a failure while serializing leaves it partly
@@ -105,9 +104,8 @@ namespace HttpProjectArchiveSvc
                 XmlSerializer x = new XmlSerializer(typeof(SavedChannelSetupCollection));
                 // When the file is missing or corrupt, a new collection is started and the old
                 // contents are overwritten.
-                FileStream fs = new FileStream(setupFileName, FileMode.Open);
-                col = (SavedChannelSetupCollection)x.Deserialize(fs);
-                fs.Close();
+                using (FileStream fs = new FileStream(setupFileName, FileMode.Open))
+                    col = (SavedChannelSetupCollection)x.Deserialize(fs);
             }
             catch
             {
@@ -202,7 +200,7 @@ namespace HttpProjectArchiveSvc
         }
 
         /// <summary>
-        /// If the dialog is cancelled, or the file cannot be deserialized, this returns no channels
+        /// If the dialog is cancelled, or the file cannot be read in full, this returns no channels
         /// and empty data. The output file name is still set once a file was chosen.
         /// </summary>
         public IEnumerable<ProjectArchiveSvc.IScopeChannel2> ReadScopeDataFromFile(out IEnumerable<IEnumerable<ProjectArchiveSvc.IChartDataObject>> scopeDataAllChannels, out string scopeDataFileName)
@@ -233,7 +231,7 @@ namespace HttpProjectArchiveSvc
                     {
                         List<ProjectArchiveSvc.IChartDataObject> scopeData = new List<ProjectArchiveSvc.IChartDataObject>(); ;
                         // xValues drives the loop, so a shorter yValues throws
-                        // ArgumentOutOfRangeException and is swallowed, leaving partial data.
+                        // ArgumentOutOfRangeException, which the catch turns into no data.
                         for (int i = 0; i < o.xValues.Count; i++)
                         {
                             ProjectArchiveSvc.IChartDataObject chartData = new ChartDataObject();
@@ -246,6 +244,9 @@ namespace HttpProjectArchiveSvc
                 }
                 catch
                 {
+                    fs.Close();
+                    scopeChannels.Clear();
+                    allChannels.Clear();
                 }
             }
             return scopeChannels;

@@ -84,7 +84,7 @@ namespace DriveStandIn
             {
                 case "/z:/get_params.json":
                     // n0, n1, ... in order: tag + 20000 asks for name info, tag + 10000 for the
-                    // value with the drive's time stamp, the tag itself for the value alone.
+                    // value with the drive's time stamp; a number below 10000 is no parameter.
                     var numbers = new List<long>();
                     long number;
                     for (int i = 0; i < MAX_NUMBERS_PER_REQUEST && long.TryParse(query["n" + i], out number); i++)
@@ -142,7 +142,7 @@ namespace DriveStandIn
             var collection = new ParameterValueInfoCollection();
             foreach (long number in numbers)
             {
-                long tag = number >= 10000 ? number - 10000 : number;
+                long tag = number - 10000;
                 StandInParameter parameter = StandInParameter.Table.FirstOrDefault(p => p.Tag == tag);
                 if (parameter == null)
                 {
@@ -156,10 +156,7 @@ namespace DriveStandIn
                 {
                     valueInfo.Eng = parameter.EnumNames[index];
                 }
-                if (number >= 10000)
-                {
-                    valueInfo.SetTimeStamp(Now);
-                }
+                valueInfo.SetTimeStamp(Now);
                 collection.ParameterList.Add(valueInfo);
             }
             return collection;

@@ -8,9 +8,10 @@ namespace System.Management
     /// <summary>
     /// Runs a WQL query of the form "SELECT ... FROM Win32_NetworkAdapterConfiguration
     /// [WHERE Property='value']". Every row holds all the properties the stand-in knows; the
-    /// WHERE clause keeps the rows whose property reads as the value.
+    /// WHERE clause keeps the rows whose property reads as the value. A component, as WMI's own
+    /// searcher is, so that its callers can dispose it.
     /// </summary>
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : ComponentModel.Component
     {
         private static readonly Regex queryPattern = new Regex(
             @"^\s*SELECT\s+.+?\s+FROM\s+(?<class>\w+)(\s+WHERE\s+(?<property>\w+)\s*=\s*'(?<value>[^']*)')?\s*$",

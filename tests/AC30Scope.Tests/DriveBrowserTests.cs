@@ -18,7 +18,7 @@ namespace AC30Scope.Tests
     public class DriveBrowserTests
     {
         private readonly DrivesFixture fixture;
-        private readonly IDriveBrowser3 browser;
+        private IDriveBrowser3 browser;
 
         public DriveBrowserTests(DrivesFixture fixture)
         {
@@ -63,9 +63,33 @@ namespace AC30Scope.Tests
         }
 
         [Fact]
-        public void SelectingADriveListsItsSettingsAndRaisesOnDriveSelected()
+        public void ADisposedBrowserOfAnotherFactoryLeavesThisOneFindingDrives()
         {
             browser.FindDrives();
+            WaitForDrive(Drive2.MacIdString);
+            using (var other = new FactoryClass.ProjectArchiveSvcFactory())
+            {
+                other.CreateDriveBrowser();
+            }
+
+            browser.FindDrives();
+            WaitForDrive(Drive2.MacIdString);
+        }
+
+        [Fact]
+        public void SelectingADriveListsItsSettingsAndRaisesOnDriveSelected()
+        {
+            fixture.Drive1.FirmwareVersion = "2.3.0";
+            try
+            {
+                browser.FindDrives();
+                // A major version above 1 serves the file browser, whatever its minor version.
+                Assert.True(((SimpleDriveInfo)WaitForDrive(fixture.Drive1.MacIdString)).FileBrowserSupported);
+            }
+            finally
+            {
+                fixture.Drive1.FirmwareVersion = "1.12.1";
+            }
             ISimpleDriveInfo3 drive = WaitForDrive(Drive2.MacIdString);
             bool raised = false;
             EventHandler handler = (s, e) => raised = browser.SelectedDriveAllSettingsKVP.Contains(new KeyValuePair<string, string>("MacIdString", Drive2.MacIdString));
@@ -107,6 +131,12 @@ namespace AC30Scope.Tests
             var newAddress = IPAddress.Parse("127.0.0.4");
             browser.FindDrives();
             ISimpleDriveInfo3 drive = WaitForDrive(Drive2.MacIdString);
+            // A browser made anew has its own adapter addresses, equal to those of the drive found
+            // before.
+            fixture.Factory.DestroyDriveBrowser();
+            browser = (IDriveBrowser3)fixture.Factory.CreateDriveBrowser();
+            browser.FindDrives();
+            WaitForDrive(Drive2.MacIdString);
             try
             {
                 drive.DriveName = "Renamed";

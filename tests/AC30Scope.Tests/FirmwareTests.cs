@@ -73,6 +73,24 @@ namespace AC30Scope.Tests
             Assert.False(fixture.Factory.CreateDriveFirmwareManager().CreateFirmwareUpgrader().GotoBootMode(true));
         }
 
+        [Fact]
+        public void BootModeIsConfirmedOnlyByAReplyToThisRequest()
+        {
+            IFirmwareUpgrader upgrader = fixture.Factory.CreateDriveFirmwareManager().CreateFirmwareUpgrader();
+            Assert.True(upgrader.GotoBootMode(true));
+
+            // The drives no longer answer.
+            fixture.Network.Dispose();
+            try
+            {
+                Assert.False(upgrader.GotoBootMode(true));
+            }
+            finally
+            {
+                fixture.Network.Start();
+            }
+        }
+
         /// <summary>
         /// Polls for up to 10 s until the value is there.
         /// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Xml;
@@ -64,7 +65,8 @@ namespace AC30Scope.Tests
             var values = (withTimeStamp ? service.GetParameterValueInfosWithTimeStamp(drive, tags) : service.GetParameterValueInfos(drive, tags)).ParameterList;
 
             Assert.Equal(tags.Select(t => t == 1171 ? "4096" : "8"), values.Select(v => v.Value));
-            Assert.Equal(withTimeStamp, values.All(v => ((IParameterValueInfo1)v).Time_Stamp > TimeSpan.Zero));
+            // Both ask for the values with the 10000 offset, and so both get the drive's time stamp.
+            Assert.True(values.All(v => ((IParameterValueInfo1)v).Time_Stamp > TimeSpan.Zero));
         }
 
         [Fact]
@@ -75,6 +77,7 @@ namespace AC30Scope.Tests
             Assert.Equal("Invalid Tag", service.GetParameterNameInfo(NoDrive, 412).Name);
             Assert.Null(service.GetParameterValueInfo(drive, 4999).Value);
             Assert.Equal(string.Empty, service.GetParameterValue(NoDrive, 412));
+            Assert.Null(Assert.Single(service.GetParameterValueInfos(NoDrive, new List<long> { 412 }).ParameterList).Value);
         }
 
         [Fact]

@@ -37,6 +37,8 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                     NICs += Environment.NewLine;
                 }
             }
+            collection.Dispose();
+            searcher.Dispose();
 
             return NICs;
         }
@@ -70,6 +72,8 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                     }
                 }
             }
+            collection.Dispose();
+            searcher.Dispose();
 
             return networkAdapterList;
         }

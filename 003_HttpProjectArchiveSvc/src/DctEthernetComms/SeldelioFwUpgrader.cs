@@ -214,8 +214,10 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
             {
                 if (!tcpClient.Client.Connected)
                 {
-                    // The stored result lets the callback react only to this connect attempt.
-                    asynResult = tcpClient.Client.BeginConnect(RemoteIpAddress.ToString(), tcpPort, TcpClientConnected, null);
+                    // The stored result lets the callback react only to this connect attempt; the
+                    // callback waits on the lock until it is stored.
+                    lock (tcpClient)
+                        asynResult = tcpClient.Client.BeginConnect(RemoteIpAddress.ToString(), tcpPort, TcpClientConnected, null);
                 }
             }
             catch (Exception e) { RaiseTcpMessage(e.Message); }
@@ -227,7 +229,9 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
             {
                 tcpClient.EndConnect(result);
                 // The listener is started and the first packet sent only for the latest
-                // BeginConnect and an open connection.
+                // BeginConnect and an open connection. Taking the lock waits until Connect has
+                // stored that BeginConnect's result.
+                lock (tcpClient) { }
                 if (result == asynResult && tcpClient.Connected)
                 {
                     tcpStream = tcpClient.GetStream();
@@ -271,7 +275,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
             }
 
             // driveState is not changed by a text message, so the packet for the last state
-            // received is sent again.
+            // received is sent again, while the connection is open.
             SendNextDriveMessage();
         }
 
@@ -312,7 +316,9 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                     // The write does not block; EndWrite runs in WriteCompleted.
                     tcpStream.BeginWrite(byteArray, 0, byteArray.Length, WriteCompleted, null);
                 }
-                catch (Exception e) { RaiseTcpMessage(e.Message); }
+                // A stream that cannot be written to is dropped, so the message raised sends
+                // nothing again.
+                catch (Exception e) { tcpStream = null; RaiseTcpMessage(e.Message); }
             }
             else
             {
@@ -343,6 +349,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                     int readCount = tcpStream.Read(receiveBuffer, 0, receiveBuffer.Length);
                     if (readCount == 0) //the remote end closed the connection
                     {
+                        tcpStream = null;
                         RaiseTcpMessage("TcpConnectionClosed");
                         break;
                     }
@@ -359,13 +366,16 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
             }
             catch (ThreadAbortException) { }
             catch (ThreadInterruptedException) { }
-            catch (IOException) { RaiseTcpMessage("TcpConnectionClosed"); }
+            catch (IOException) { tcpStream = null; RaiseTcpMessage("TcpConnectionClosed"); }
             catch (Exception) { }
         }
 
         private void WriteCompleted(IAsyncResult result)
         {
-            tcpStream.EndWrite(result);
+            // A failed write ends the connection as a failed BeginWrite does; on this pool thread
+            // an exception would end the process.
+            try { tcpStream.EndWrite(result); }
+            catch (Exception e) { tcpStream = null; RaiseTcpMessage(e.Message); }
         }
 
         public void Dispose()
@@ -374,7 +384,9 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
             {
                 bootModeKeepAwake.Stop();
                 bootModeKeepAwake.Elapsed -= bootModeKeepAwake_Elapsed;
+                bootModeKeepAwake.Dispose();
             }
+            ping.Dispose();
             if (tcpListenThread != null)
             {
                 // Aborting raises ThreadAbortException in ListenThread, which catches it without
@@ -446,6 +458,8 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                 bootModeKeepAwake.Start();
             }
             
+            // An earlier reply does not answer this request.
+            FwUpgraderState = FwUpgraderState.NOT_INITIALIZED;
             seldelioUdpClientManager.GotoBootMode(simpleDriveInfo);
 
             if (waitForBootMode)

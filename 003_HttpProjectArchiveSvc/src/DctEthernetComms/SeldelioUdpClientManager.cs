@@ -141,7 +141,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
             SeldelioUdpClient pUdpClient = null;
             foreach (SeldelioUdpClient client in udpClients)
             {
-                if (client.LocalIpAddress == updatedSimpleDriveInfo.LocalEthernetAdapter)
+                if (client.LocalIpAddress.Equals(updatedSimpleDriveInfo.LocalEthernetAdapter))
                 {
                     pUdpClient = client;
                     break;
@@ -164,7 +164,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
             SeldelioUdpClient pUdpClient = null;
             foreach (SeldelioUdpClient client in udpClients)
             {
-                if (client.LocalIpAddress == updatedSimpleDriveInfo.LocalEthernetAdapter)
+                if (client.LocalIpAddress.Equals(updatedSimpleDriveInfo.LocalEthernetAdapter))
                 {
                     pUdpClient = client;
                     break;
