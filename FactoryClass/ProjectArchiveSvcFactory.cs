@@ -90,9 +90,9 @@ namespace FactoryClass
             // manager share that instance, while the sampling manager creates its own.
             driveParameterService = CreateDriveParameterService() as IDriveParameterService3;
             scopeSamplingAndTriggerManager = CreateScopeSamplingManager(parentDriveIpAddress);
-            scopeChannelManager = new ScopeChannelManager((IDriveParameterService2)driveParameterService, parentDriveIpAddress, parentDriveName);
+            scopeChannelManager = new ScopeChannelManager(driveParameterService, parentDriveIpAddress, parentDriveName);
 
-            return new HttpProjectArchiveSvc.DriveScope(scopeId, parentDriveName, parentDriveIpAddress, (IDriveParameterService1)driveParameterService, scopeSamplingAndTriggerManager, scopeChannelManager);
+            return new HttpProjectArchiveSvc.DriveScope(scopeId, parentDriveName, parentDriveIpAddress, driveParameterService, scopeSamplingAndTriggerManager, scopeChannelManager);
         }
 
         /// <summary>

@@ -160,7 +160,7 @@ namespace HttpProjectArchiveSvc
             XmlDocument doc = new XmlDocument();
             // The file is written from an embedded resource each time, overwriting any copy the
             // user edited.
-            doc.LoadXml(HttpProjectArchiveSvc.Properties.Resources.SpecialScopeVariables_xml as string);
+            doc.LoadXml(HttpProjectArchiveSvc.Properties.Resources.SpecialScopeVariables_xml);
             doc.Save(specialVarXmlFile);
             // Shows a WPF dialog, so this must run on the UI thread.
             System.Windows.MessageBox.Show(specialVarXmlFile + " created.");

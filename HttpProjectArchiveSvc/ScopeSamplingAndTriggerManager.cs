@@ -218,15 +218,15 @@ namespace HttpProjectArchiveSvc
                             }
                         }
                     }
-                    SampleRateInMs = (decimal)SamplingNumber;
+                    SampleRateInMs = SamplingNumber;
                 }
                 else
                 {
                     SamplingNumber = 1;
                     if (TimeTick == TimeTickEnum.MilliSecond)
-                        SampleRateInMs = (decimal)SamplingNumber;
+                        SampleRateInMs = SamplingNumber;
                     else
-                        SampleRateInMs = (decimal)SamplingNumber / StackFrequencykHz;
+                        SampleRateInMs = SamplingNumber / StackFrequencykHz;
                 }
             }
             catch

@@ -185,7 +185,7 @@ namespace AC30Scope.ViewModel
                     // Must produce the same name format as InstantiateChannelDataSeries, for
                     // example "Drive:Speed (rpm)", or just "Drive:Speed" when Units is null or
                     // empty.
-                    channelDataVM.DataSeries.SeriesName = scopeChannel.ParentDriveName + ":" + scopeChannel.Name + (String.IsNullOrEmpty((scopeChannel as IScopeChannel1).Units) ? String.Empty : " (" + (scopeChannel as IScopeChannel1).Units + ")");
+                    channelDataVM.DataSeries.SeriesName = scopeChannel.ParentDriveName + ":" + scopeChannel.Name + (String.IsNullOrEmpty(scopeChannel.Units) ? String.Empty : " (" + scopeChannel.Units + ")");
                 }
             }
 
@@ -231,9 +231,8 @@ namespace AC30Scope.ViewModel
         {
             channelDataVM.DataSeries = new XyDataSeries<TimeSpan, double>() as IDataSeries; // IMPORTANT must be IDataSeries or performance is bad
 
-            // The scope channel must also implement IScopeChannel1 for Units. A " (units)" suffix
-            // is added only when Units is not null or empty.
-            channelDataVM.DataSeries.SeriesName = scopeChannel.ParentDriveName + ":" + scopeChannel.Name + (String.IsNullOrEmpty((scopeChannel as IScopeChannel1).Units) ? String.Empty : " (" + (scopeChannel as IScopeChannel1).Units + ")");
+            // A " (units)" suffix is added only when Units is not null or empty.
+            channelDataVM.DataSeries.SeriesName = scopeChannel.ParentDriveName + ":" + scopeChannel.Name + (String.IsNullOrEmpty(scopeChannel.Units) ? String.Empty : " (" + scopeChannel.Units + ")");
 
             // NOTICE scope max is based on 30 minutes at 1ms update rate otherwise it will match the most common drive parameter update rate for a scope
             if (Environment.Is64BitOperatingSystem)
@@ -371,7 +370,7 @@ namespace AC30Scope.ViewModel
                         // the cast valid. A sample with a null Value throws on .Value.
                         foreach (IChartDataObject chartDataObject in chartDataCollectionChannel)
                         {
-                            (ChannelDataVMCollection[i].DataSeries as XyDataSeries<TimeSpan, double>).Append(chartDataObject.TimeStamp, (double)chartDataObject.Value.Value);
+                            (ChannelDataVMCollection[i].DataSeries as XyDataSeries<TimeSpan, double>).Append(chartDataObject.TimeStamp, chartDataObject.Value.Value);
                         }
                     }
                     i++;
@@ -419,7 +418,7 @@ namespace AC30Scope.ViewModel
                 yValuesCollection.Add(channel.DataSeries.YValues);
             }
 
-            ((ProjectArchiveSvc.IDriveScope3)DriveScope).SaveScopeDataToFile(xValuesCollection, yValuesCollection);
+            DriveScope.SaveScopeDataToFile(xValuesCollection, yValuesCollection);
         }
 
         private bool CanSaveScopeData
@@ -448,7 +447,7 @@ namespace AC30Scope.ViewModel
         /// </summary>
         public void ReadChannelSetup()
         {
-            SavedChannelSetupVM savedChannelSetupVM = new SavedChannelSetupVM((DriveScope as ProjectArchiveSvc.IDriveScope2).SaveScopeDataManager);
+            SavedChannelSetupVM savedChannelSetupVM = new SavedChannelSetupVM(DriveScope.SaveScopeDataManager);
 
             SavedChannelSetupCW wnd = new SavedChannelSetupCW();
             wnd.DataContext = savedChannelSetupVM;
@@ -456,7 +455,7 @@ namespace AC30Scope.ViewModel
 
             if (result.HasValue && result.Value)
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope2).ReadChannelSetupFromFile();
+                DriveScope.ReadChannelSetupFromFile();
             }
 
             OnPropertyChanged("ChannelDataVMCollection");
@@ -491,7 +490,7 @@ namespace AC30Scope.ViewModel
             if (result.HasValue && result.Value)
             {
                 string channelSetupName = wnd.ChannelSetupName;
-                (DriveScope as ProjectArchiveSvc.IDriveScope2).SaveChannelSetupToFile(channelSetupName);
+                DriveScope.SaveChannelSetupToFile(channelSetupName);
             }
         }
 
@@ -618,11 +617,11 @@ namespace AC30Scope.ViewModel
         {
             get
             {
-                return (DriveScope as ProjectArchiveSvc.IDriveScope1).ChannelCount;
+                return DriveScope.ChannelCount;
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).ChannelCount = value;
+                DriveScope.ChannelCount = value;
                 OnPropertyChanged("ChannelCount");
                 OnPropertyChanged("ChannelDataVMCollection");
                 OnPropertyChanged("SampleRateInMilliSeconds");
@@ -652,7 +651,7 @@ namespace AC30Scope.ViewModel
         {
             get
             {
-                return (this.DriveScope as ProjectArchiveSvc.IDriveScope1).ParentDriveName;
+                return this.DriveScope.ParentDriveName;
             }
         }
 
@@ -668,7 +667,7 @@ namespace AC30Scope.ViewModel
             {
                 if (driveMenuXmlDocument == null)
                 {
-                    driveMenuXmlDocument = (DriveScope as ProjectArchiveSvc.IDriveScope1).DriveMenus;
+                    driveMenuXmlDocument = DriveScope.DriveMenus;
                 }
 
                 // search string
@@ -800,12 +799,12 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (this.DriveScope as ProjectArchiveSvc.IDriveScope1).SampleNumber;
+                    return this.DriveScope.SampleNumber;
                 }
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).SampleNumber = value;
+                DriveScope.SampleNumber = value;
                 OnPropertyChanged("SampleNumber");
                 OnPropertyChanged("SampleRateInMilliSeconds");
             }
@@ -820,12 +819,12 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (this.DriveScope as ProjectArchiveSvc.IDriveScope1).SamplingNumber;
+                    return this.DriveScope.SamplingNumber;
                 }
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).SamplingNumber = value;
+                DriveScope.SamplingNumber = value;
                 OnPropertyChanged("SamplingNumber");
                 OnPropertyChanged("SampleRateInMilliSeconds");
             }
@@ -843,7 +842,7 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (this.DriveScope as ProjectArchiveSvc.IDriveScope1).SampleRateInMilliSeconds;
+                    return this.DriveScope.SampleRateInMilliSeconds;
                 }
             }
         }
@@ -866,7 +865,7 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (this.DriveScope as ProjectArchiveSvc.IDriveScope1).ScopeCapturing;
+                    return this.DriveScope.ScopeCapturing;
                 }
             }
         }
@@ -954,11 +953,11 @@ namespace AC30Scope.ViewModel
         {
             get
             {
-                return (DriveScope as ProjectArchiveSvc.IDriveScope1).TimeBaseResolution;
+                return DriveScope.TimeBaseResolution;
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).TimeBaseResolution = value;
+                DriveScope.TimeBaseResolution = value;
                 OnPropertyChanged("TimeBaseResolution");
             }
         }
@@ -967,11 +966,11 @@ namespace AC30Scope.ViewModel
         {
             get
             {
-                return (DriveScope as ProjectArchiveSvc.IDriveScope1).TimeBaseStart;
+                return DriveScope.TimeBaseStart;
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).TimeBaseStart = value;
+                DriveScope.TimeBaseStart = value;
                 OnPropertyChanged("TimeBaseStart");
             }
         }
@@ -986,12 +985,12 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (DriveScope as ProjectArchiveSvc.IDriveScope1).TimeTick;
+                    return DriveScope.TimeTick;
                 }
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).TimeTick = value;
+                DriveScope.TimeTick = value;
                 OnPropertyChanged("TimeTick");
                 OnPropertyChanged("SampleRateInMilliSeconds");
             }
@@ -1007,12 +1006,12 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerDirection;
+                    return DriveScope.TriggerDirection;
                 }
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerDirection = value;
+                DriveScope.TriggerDirection = value;
                 OnPropertyChanged("TriggerDirection");
             }
         }
@@ -1029,12 +1028,12 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerLevel;
+                    return DriveScope.TriggerLevel;
                 }
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerLevel = value;
+                DriveScope.TriggerLevel = value;
                 OnPropertyChanged("TriggerLevel");
             }
         }
@@ -1048,12 +1047,12 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerOffset;
+                    return DriveScope.TriggerOffset;
                 }
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerOffset = value;
+                DriveScope.TriggerOffset = value;
                 OnPropertyChanged("TriggerOffset");
             }
         }
@@ -1067,14 +1066,14 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerMode;
+                    return DriveScope.TriggerMode;
                 }
             }
             // Changing the mode can change the sample rate, the time tick and which settings
             // panels show, so all of them are re-announced.
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerMode = value;
+                DriveScope.TriggerMode = value;
                 OnPropertyChanged("SampleRateInMilliSeconds");
                 OnPropertyChanged("ShowTriggerSettings");
                 OnPropertyChanged("ShowOffset");
@@ -1093,12 +1092,12 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerSource;
+                    return DriveScope.TriggerSource;
                 }
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerSource = value;
+                DriveScope.TriggerSource = value;
                 OnPropertyChanged("TriggerSource");
             }
         }
@@ -1113,7 +1112,7 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (DriveScope as ProjectArchiveSvc.IDriveScope1).TriggerSourceNumbers;
+                    return DriveScope.TriggerSourceNumbers;
                 }
             }
         }
@@ -1122,11 +1121,11 @@ namespace AC30Scope.ViewModel
         {
             get
             {
-                return (DriveScope as ProjectArchiveSvc.IDriveScope1).UseFastSampleRate;
+                return DriveScope.UseFastSampleRate;
             }
             set
             {
-                (DriveScope as ProjectArchiveSvc.IDriveScope1).UseFastSampleRate = value;
+                DriveScope.UseFastSampleRate = value;
                 OnPropertyChanged("UseFastSampleRate");
                 OnPropertyChanged("SampleRateInMilliSeconds");
             }
@@ -1142,7 +1141,7 @@ namespace AC30Scope.ViewModel
                 }
                 else
                 {
-                    return (this.DriveScope as ProjectArchiveSvc.IDriveScope1).WebServerEnabled;
+                    return this.DriveScope.WebServerEnabled;
                 }
             }
         }
