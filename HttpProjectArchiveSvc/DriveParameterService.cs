@@ -312,7 +312,7 @@ namespace HttpProjectArchiveSvc
             return ParameterValueInfoCollection.GetInvalidParameter(tag);
         }
 
-        public IParameterValueInfo1 GetEnmParameterValueInfoInEnglishWithTimeStamp(IPAddress ipaddress, long tag)
+        public IParameterValueInfo1 GetEnumParameterValueInfoInEnglishWithTimeStamp(IPAddress ipaddress, long tag)
         {
             IParameterValueInfo2 valueInfo = GetParameterValueInfoWithTimeStamp(ipaddress, tag) as IParameterValueInfo2;
 
@@ -381,8 +381,8 @@ namespace HttpProjectArchiveSvc
                 // The result of a batch is null when the drive sent nothing; its tags then get the
                 // invalid parameter, so the values stay in the order of the tags.
                 List<long> batchOfTags = tempTagList.Take(MAX_NO_PARAMS_PER_REQUEST).ToList();
-                IParameterValueInfoCollection s = GetBatchOfParameterValueInfos(ipaddress, batchOfTags, withTimeStamp);
-                collection.AddParameters(s != null ? s.ParameterList : batchOfTags.ConvertAll(tag => (IParameterValueInfo)ParameterValueInfoCollection.GetInvalidParameter(tag)));
+                IParameterValueInfoCollection batchOfValueInfos = GetBatchOfParameterValueInfos(ipaddress, batchOfTags, withTimeStamp);
+                collection.AddParameters(batchOfValueInfos != null ? batchOfValueInfos.ParameterList : batchOfTags.ConvertAll(tag => (IParameterValueInfo)ParameterValueInfoCollection.GetInvalidParameter(tag)));
 
                 if(tempTagList.Count >= MAX_NO_PARAMS_PER_REQUEST)
                     tempTagList.RemoveRange(0, MAX_NO_PARAMS_PER_REQUEST);
@@ -396,17 +396,17 @@ namespace HttpProjectArchiveSvc
         private IParameterValueInfoCollection GetBatchOfParameterValueInfos(IPAddress ipaddress, List<long> batchOfTags, bool withTimeStamp)
         {
             string tagString = string.Empty;
-            int num = 0;
+            int index = 0;
             foreach (var tag in batchOfTags)
             {
                 // Builds "n0=a&n1=b&..." with indices that start at 0 in every batch. Values are
                 // asked for with a 10000 offset on each tag, with or without the time stamp.
                 if(withTimeStamp)
-                    tagString = tagString + "n" + num.ToString() + "=" + (tag + 10000).ToString() + "&";
+                    tagString = tagString + "n" + index.ToString() + "=" + (tag + 10000).ToString() + "&";
                 else
-                    tagString = tagString + "n" + num.ToString() + "=" + (tag + 10000).ToString() + "&";
+                    tagString = tagString + "n" + index.ToString() + "=" + (tag + 10000).ToString() + "&";
 
-                num++;
+                index++;
             }
 
             HttpWebRequest request = HttpFactory.CreateGet(new Uri(String.Format(GET_PARAMETERS_INFO_JSON, ipaddress.ToString(), tagString)));

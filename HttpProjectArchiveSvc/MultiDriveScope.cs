@@ -25,7 +25,7 @@ namespace HttpProjectArchiveSvc
         private static readonly string applDataFolder = Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData) + "\\AC30Scope";
         private static readonly string specialVarXmlFile = applDataFolder + "\\SpecialScopeVariables.xml";
 
-        private IProjectArchiveSvcFactory1 projectArchiveSvcFactoryProvider;
+        private IProjectArchiveSvcFactory1 projectArchiveSvcFactory;
         private uint lastScopeId;
         private Dictionary<string, IDriveScope1> scopes = new Dictionary<string, IDriveScope1>();
         private SaveScopeManager saveScopeDataManager;
@@ -90,9 +90,9 @@ namespace HttpProjectArchiveSvc
 
         #endregion
 
-        public MultiDriveScope(IProjectArchiveSvcFactory1 projectArchiveSvcFactoryProvider)
+        public MultiDriveScope(IProjectArchiveSvcFactory1 projectArchiveSvcFactory)
         {
-            this.projectArchiveSvcFactoryProvider = projectArchiveSvcFactoryProvider;
+            this.projectArchiveSvcFactory = projectArchiveSvcFactory;
         }
 
 
@@ -105,7 +105,7 @@ namespace HttpProjectArchiveSvc
             {
                 // The id is taken before lastScopeId is incremented, so ids run 0, 1, 2 until all
                 // scopes are removed.
-                IDriveScope1 newScope = projectArchiveSvcFactoryProvider.CreateDriveScope(lastScopeId, drive.DriveName, drive.IpAddress) as IDriveScope1;
+                IDriveScope1 newScope = projectArchiveSvcFactory.CreateDriveScope(lastScopeId, drive.DriveName, drive.IpAddress) as IDriveScope1;
                 newScope.DataCaptured += new EventHandler(DriveScope_DataCaptured);
                 newScope.ScopeChannelsChanged += DriveScope_ScopeChannelsChanged;
                 newScope.ScopeCaptureStopped += DriveScope_ScopeCaptureStopped;

@@ -32,8 +32,8 @@ namespace AC30Scope.ViewModel
         private RelayCommand closeAllCommand;
         private RelayCommand readScopeDataCommand;
         private RelayCommand saveScopeDataCommand;
-        private RelayCommand<string> zoomExtendsCommand;
-        private RelayCommand<string> zoomExtendsAllCommand;
+        private RelayCommand<string> zoomExtentsCommand;
+        private RelayCommand<string> zoomExtentsAllCommand;
         private RelayCommand<object> printChartCommand;
         private RelayCommand<object> exportChartToBitmapCommand;
         private RelayCommand exportChartToExcelCommand;
@@ -375,8 +375,8 @@ namespace AC30Scope.ViewModel
         /// </summary>
         void MultiDriveScope_DataCaptured(object sender, EventArgs e)
         {
-            IDriveScope1 driveScopeVMDriveScope = sender as IDriveScope1;
-            if (driveScopeVMDriveScope != null)
+            IDriveScope1 driveScope = sender as IDriveScope1;
+            if (driveScope != null)
             {
                 int index = 0;
 
@@ -384,7 +384,7 @@ namespace AC30Scope.ViewModel
                 // scope's channels are expected to follow it one after another.
                 foreach (ChannelDataVM channelDataVM in ChannelDataVMCollection)
                 {
-                    if (channelDataVM.YAxisId.StartsWith(driveScopeVMDriveScope.ScopeId.ToString()))
+                    if (channelDataVM.YAxisId.StartsWith(driveScope.ScopeId.ToString()))
                     {
                         break;
                     }
@@ -395,7 +395,7 @@ namespace AC30Scope.ViewModel
 
                 const double gapToleranceForAddingNull = 50.0;
 
-                foreach (List<IChartDataObject> chartDataCollection in driveScopeVMDriveScope.ChartDataCollection)
+                foreach (List<IChartDataObject> chartDataCollection in driveScope.ChartDataCollection)
                 {
                     bool isFirstPointInChannel = true;
                     bool shouldAddNull = false;
@@ -629,11 +629,11 @@ namespace AC30Scope.ViewModel
         {
             get
             {
-                if (zoomExtendsCommand == null)
+                if (zoomExtentsCommand == null)
                 {
-                    zoomExtendsCommand = new RelayCommand<string>(direction => ZoomExtents(direction));
+                    zoomExtentsCommand = new RelayCommand<string>(direction => ZoomExtents(direction));
                 }
-                return zoomExtendsCommand;
+                return zoomExtentsCommand;
             }
         }
 
@@ -673,11 +673,11 @@ namespace AC30Scope.ViewModel
         {
             get
             {
-                if (zoomExtendsAllCommand == null)
+                if (zoomExtentsAllCommand == null)
                 {
-                    zoomExtendsAllCommand = new RelayCommand<string>(direction => ZoomExtentsAll(direction));
+                    zoomExtentsAllCommand = new RelayCommand<string>(direction => ZoomExtentsAll(direction));
                 }
-                return zoomExtendsAllCommand;
+                return zoomExtentsAllCommand;
             }
         }
 

@@ -345,10 +345,10 @@ namespace AC30Scope.ViewModel
 
         public void ReadScopeData()
         {
-            string errorString;
-            IEnumerable<IEnumerable<IChartDataObject>> chartDataCollection = DriveScope.ReadScopeDataFromFile(out errorString);
+            string scopeDataFileName;
+            IEnumerable<IEnumerable<IChartDataObject>> chartDataCollection = DriveScope.ReadScopeDataFromFile(out scopeDataFileName);
 
-            if (!String.IsNullOrEmpty(errorString))
+            if (!String.IsNullOrEmpty(scopeDataFileName))
             {
                 // Every series is cleared and reset before loading, so channels with no matching
                 // data in the file end up empty.

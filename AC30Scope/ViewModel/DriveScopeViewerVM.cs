@@ -48,7 +48,7 @@ namespace AC30Scope.ViewModel
         RelayCommand closeViewerCommand;
         RelayCommand readScopeDataCommand;
         RelayCommand saveScopeDataCommand;
-        RelayCommand<string> zoomExtendsAllCommand;
+        RelayCommand<string> zoomExtentsAllCommand;
         RelayCommand<object> printChartCommand;
         RelayCommand<object> exportChartToBitmapCommand;
         RelayCommand exportChartToExcelCommand;
@@ -188,11 +188,11 @@ namespace AC30Scope.ViewModel
         {
             get
             {
-                if (zoomExtendsAllCommand == null)
+                if (zoomExtentsAllCommand == null)
                 {
-                    zoomExtendsAllCommand = new RelayCommand<String>((string direction) => this.ZoomExtentsAll(direction));
+                    zoomExtentsAllCommand = new RelayCommand<String>((string direction) => this.ZoomExtentsAll(direction));
                 }
-                return zoomExtendsAllCommand;
+                return zoomExtentsAllCommand;
             }
         }
 
@@ -480,14 +480,14 @@ namespace AC30Scope.ViewModel
         /// </summary>
         public void SaveScopeData()
         {
-            List<System.Collections.IList> xValuesVals = new List<System.Collections.IList>();
+            List<System.Collections.IList> xValues = new List<System.Collections.IList>();
             List<System.Collections.IList> yValues = new List<System.Collections.IList>();
             foreach (ChannelDataVM channel in ChannelDataVMCollection)
             {
-                xValuesVals.Add(channel.DataSeries.XValues);
+                xValues.Add(channel.DataSeries.XValues);
                 yValues.Add(channel.DataSeries.YValues);
             }
-            multiDriveScope.SaveScopeDataToFile(xValuesVals, yValues);
+            multiDriveScope.SaveScopeDataToFile(xValues, yValues);
         }
 
         bool CanSaveScopeData

@@ -90,12 +90,12 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
         private SeldelioUdpClientManager seldelioUdpClientManager;
         private TcpClient tcpClient;
         private Stream tcpStream;
-        private IAsyncResult asynResult;
+        private IAsyncResult asyncResult;
         private FwUpgraderState state;
         private DriveState driveState;
         private byte[] receiveBuffer = new byte[receiveBufferSize];
         private byte[] flashUpgradeRequestHeaderBytes;
-        private byte[] firmareHeaderBytes;
+        private byte[] firmwareHeaderBytes;
         private byte[] firmwareProgramBytes;
         private string bootModeMacId;
         private ISimpleDriveInfo3 simpleDriveInfo;
@@ -217,7 +217,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                     // The stored result lets the callback react only to this connect attempt; the
                     // callback waits on the lock until it is stored.
                     lock (tcpClient)
-                        asynResult = tcpClient.Client.BeginConnect(RemoteIpAddress.ToString(), tcpPort, TcpClientConnected, null);
+                        asyncResult = tcpClient.Client.BeginConnect(RemoteIpAddress.ToString(), tcpPort, TcpClientConnected, null);
                 }
             }
             catch (Exception e) { RaiseTcpMessage(e.Message); }
@@ -232,7 +232,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                 // BeginConnect and an open connection. Taking the lock waits until Connect has
                 // stored that BeginConnect's result.
                 lock (tcpClient) { }
-                if (result == asynResult && tcpClient.Connected)
+                if (result == asyncResult && tcpClient.Connected)
                 {
                     tcpStream = tcpClient.GetStream();
                     // The packet for the state so far goes before the listener starts, so a state
@@ -291,7 +291,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                             SendMessage(flashUpgradeRequestHeaderBytes);
                             break;
                         case DriveState.FLASH_CONFIRMED:
-                            SendMessage(firmareHeaderBytes);
+                            SendMessage(firmwareHeaderBytes);
                             break;
                         case DriveState.READY_FOR_FW:
                             SendMessage(firmwareProgramBytes);
@@ -442,7 +442,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
 
             #endregion
             
-            firmareHeaderBytes = selectedFirmwareFile.FirmwareHeaderBytes;
+            firmwareHeaderBytes = selectedFirmwareFile.FirmwareHeaderBytes;
             firmwareProgramBytes = selectedFirmwareFile.FirmwareProgramBytes;
             
             // All three packets must be built before this, because the connect callback may send
