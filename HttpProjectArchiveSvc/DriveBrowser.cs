@@ -147,8 +147,7 @@ namespace HttpProjectArchiveSvc
             System.Threading.Thread.Sleep(500);
 			try
 			{
-			    string macId = updatedSimpleDriveInfo.MacIdString;
-				ForceDriveRefresh(macId);
+				ForceDriveRefresh(updatedSimpleDriveInfo.MacIdString);
 			}
 			catch {}
 		}

@@ -60,7 +60,6 @@ namespace HttpProjectArchiveSvc
             {
                 HttpWebRequest request = HttpFactory.CreateGet(new Uri(String.Format(GET_DRIVE_MENUS, ipaddress.ToString())));
 
-                string response = string.Empty;
                 using (HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse()) {
                     Stream menuStream = webResponse.GetResponseStream();
                     StreamReader menuReader = new StreamReader(menuStream);
@@ -290,7 +289,7 @@ namespace HttpProjectArchiveSvc
                 // The value is URL-encoded into the query string. Every error, including an HTTP
                 // failure, is ignored.
                 HttpWebRequest request = HttpFactory.CreateGet(new Uri(String.Format(SET_PARAMETER_VALUE, ipaddress.ToString(), tag.ToString(), Uri.EscapeDataString(value))));
-                string response = GetResponse(request);
+                GetResponse(request);
             }
             catch {}
         }

@@ -136,7 +136,7 @@ namespace HttpProjectArchiveSvc
             bool? result = fDlg.ShowDialog();
             if (result == true)
             {
-                string fileName = fDlg.FileName; ;
+                string fileName = fDlg.FileName;
                 ScopeDataSaveObjectList saveObj = new ScopeDataSaveObjectList();
                 saveObj.AddChannelSetup(scopeChannels);
                 foreach (IEnumerable<ProjectArchiveSvc.IChartDataObject> scopeData in scopeDataAllChannels)
@@ -171,7 +171,7 @@ namespace HttpProjectArchiveSvc
             bool? result = fDlg.ShowDialog();
             if (result == true)
             {
-                string fileName = fDlg.FileName; ;
+                string fileName = fDlg.FileName;
                 ScopeDataSaveObjectList saveObj = new ScopeDataSaveObjectList();
                 saveObj.AddChannelSetup(scopeChannels);
 
@@ -179,9 +179,6 @@ namespace HttpProjectArchiveSvc
                 
                 foreach (ProjectArchiveSvc.IScopeChannel channel in scopeChannels)
                 {
-                    // The cast throws for a channel that is not an IScopeChannel3, even though
-                    // item is never used afterwards.
-                    ProjectArchiveSvc.IScopeChannel3 item = (ProjectArchiveSvc.IScopeChannel3)channel;
                     ScopeDataSaveObject o = new ScopeDataSaveObject();
                     o.xValues = xValues.ElementAt(cnt).Cast<TimeSpan>().Select<TimeSpan, long>(t => t.Ticks).ToList<long>(); 
                     // The narrowing cast to float drops precision. For example, 0.1234567891 is
@@ -229,7 +226,7 @@ namespace HttpProjectArchiveSvc
 
                     foreach (ScopeDataSaveObject o in saveObj.ScopeDataList)
                     {
-                        List<ProjectArchiveSvc.IChartDataObject> scopeData = new List<ProjectArchiveSvc.IChartDataObject>(); ;
+                        List<ProjectArchiveSvc.IChartDataObject> scopeData = new List<ProjectArchiveSvc.IChartDataObject>();
                         // xValues drives the loop, so a shorter yValues throws
                         // ArgumentOutOfRangeException, which the catch turns into no data.
                         for (int i = 0; i < o.xValues.Count; i++)

@@ -88,9 +88,6 @@ namespace AC30Scope.ViewModel
                 driveChart.ScopeCaptureStopped -= DriveScope_ScopeCaptureStopped;
                 driveChart.DataCaptured -= this.DriveScope_DataCaptured;
                 driveChart.Dispose();
-                foreach (var d in ChannelDataVMCollection)
-                {
-                }
                 this.ChannelDataVMCollection.Clear();
             }
             // Takes the factory's chart and hooks the handlers to it.

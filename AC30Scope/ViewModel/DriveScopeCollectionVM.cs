@@ -960,8 +960,7 @@ namespace AC30Scope.ViewModel
         /// </summary>
         public void ExportChartToExcel()
         {
-            CultureInfo originalCulture; //store current culture
-            originalCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
+            CultureInfo originalCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone(); //store current culture
             CultureInfo newCulture = (CultureInfo)Thread.CurrentThread.CurrentCulture.Clone();
             newCulture.NumberFormat.NumberDecimalSeparator = ".";
             Thread.CurrentThread.CurrentCulture = newCulture;

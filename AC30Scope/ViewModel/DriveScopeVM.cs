@@ -489,8 +489,7 @@ namespace AC30Scope.ViewModel
 
             if (result.HasValue && result.Value)
             {
-                string channelSetupName = wnd.ChannelSetupName;
-                DriveScope.SaveChannelSetupToFile(channelSetupName);
+                DriveScope.SaveChannelSetupToFile(wnd.ChannelSetupName);
             }
         }
 

@@ -136,8 +136,7 @@ namespace AC30Scope.ViewModel
                         var lastTime = series.XValues.Last();
                         // Window mode gives the range [last - TimeWindowSecs, last]. For example,
                         // last = 95 s and a 30 s window give 65 s to 95 s.
-                        var firstTimeRange = lastTime.Ticks - System.TimeSpan.FromSeconds(TimeWindowSecs).Ticks;
-                        TimeSpan firstTime = new TimeSpan(firstTimeRange);
+                        TimeSpan firstTime = new TimeSpan(lastTime.Ticks - System.TimeSpan.FromSeconds(TimeWindowSecs).Ticks);
                         this.XAxis.VisibleRange = new TimeSpanRange(firstTime, lastTime);
                     }
                 }

@@ -213,7 +213,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
         private RequestDeviceDetailsChange GetRequestDeviceDetailsChange(SeldelioUdpClient udpClient, ISimpleDriveInfo3 updatedSimpleDriveInfo)
         {
 
-            var requestDeviceDetails = new RequestDeviceDetailsChange(udpClient.Version, udpClient.LocalSubnetMask, true)
+            return new RequestDeviceDetailsChange(udpClient.Version, udpClient.LocalSubnetMask, true)
             {
                 MacId = updatedSimpleDriveInfo.MacId, //Never change MAC Id
                 AutoIPEnabledAutoFlag = updatedSimpleDriveInfo.AutoIpEnabled,
@@ -223,7 +223,7 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                 Subnet = updatedSimpleDriveInfo.Subnet,
                 ShortName = updatedSimpleDriveInfo.DriveName,
                 TamperProofSet = updatedSimpleDriveInfo.TamperProofSet,
-            }; return requestDeviceDetails;
+            };
         }
     }
 }
