@@ -28,8 +28,8 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
             Version = new Version(2, 0);
             this.port = port;
 
-            // Address reuse lets other programs on this computer (another adapter's client, a
-            // drive stand-in) share the discovery port.
+            // Address reuse lets other clients on this computer, such as another adapter's, share
+            // the discovery port.
             socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
             socket.EnableBroadcast = true;

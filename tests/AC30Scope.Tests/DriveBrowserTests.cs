@@ -11,8 +11,8 @@ using Xunit;
 namespace AC30Scope.Tests
 {
     /// <summary>
-    /// Finding drives, selecting, winking and changing their network settings over UDP (jobs 2 to
-    /// 4), through the factory's drive browser and the drive stand-in's UDP side.
+    /// Finding drives, selecting, winking and changing their network settings over UDP, through
+    /// the factory's drive browser and the drive stand-in's UDP side.
     /// </summary>
     [Collection("Drives")]
     public class DriveBrowserTests
@@ -180,7 +180,7 @@ namespace AC30Scope.Tests
     }
 
     /// <summary>
-    /// This machine's network adapters through WMI (job 14), answered by the WMI stand-in.
+    /// This machine's network adapters through WMI, answered by the WMI stand-in.
     /// </summary>
     public class NetworkAdapterInfoTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace AC30Scope.Tests
 {
     /// <summary>
-    /// The drive chart's capture (job 7), through the factory's chart and the drive stand-in's web
+    /// The drive chart's capture, through the factory's chart and the drive stand-in's web
     /// server. The drive scope captures through the same code.
     /// </summary>
     [Collection("Drives")]

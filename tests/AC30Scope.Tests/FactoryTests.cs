@@ -7,7 +7,7 @@ using Xunit;
 namespace AC30Scope.Tests
 {
     /// <summary>
-    /// The factory (job 1): which services it caches and which it builds anew. Drive scopes are
+    /// The factory: which services it caches and which it builds anew. Drive scopes are
     /// left out: their channels carry a WPF colour, which does not load here.
     /// </summary>
     [Collection("Drives")]

@@ -11,7 +11,7 @@ using Xunit;
 namespace AC30Scope.Tests
 {
     /// <summary>
-    /// Firmware upgrade of a drive (job 13): boot mode over UDP, a ping, then the TCP flash
+    /// Firmware upgrade of a drive: boot mode over UDP, a ping, then the TCP flash
     /// sequence with the drive stand-in's boot loader.
     /// </summary>
     [Collection("Drives")]

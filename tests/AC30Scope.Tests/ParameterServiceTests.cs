@@ -9,7 +9,7 @@ using Xunit;
 namespace AC30Scope.Tests
 {
     /// <summary>
-    /// Drive parameters over HTTP (job 5), through the factory's parameter service and the drive
+    /// Drive parameters over HTTP, through the factory's parameter service and the drive
     /// stand-in's web server.
     /// </summary>
     [Collection("Drives")]

@@ -5,7 +5,7 @@ using Xunit;
 namespace AC30Scope.Tests
 {
     /// <summary>
-    /// A drive's scope sampling and trigger settings (job 6), through the factory's sampling
+    /// A drive's scope sampling and trigger settings, through the factory's sampling
     /// manager and the drive stand-in's parameters.
     /// </summary>
     [Collection("Drives")]
