@@ -102,10 +102,10 @@ namespace HttpProjectArchiveSvc.DctEthernetComms
                         {
                             // An entry that fails to parse throws; the catch skips it and the loop
                             // moves on to the next one.
-                            IPAddress parsedAdress = IPAddress.Parse(oneAddress.Trim());
-                            if (parsedAdress.AddressFamily == AddressFamily.InterNetwork)
+                            IPAddress parsedAddress = IPAddress.Parse(oneAddress.Trim());
+                            if (parsedAddress.AddressFamily == AddressFamily.InterNetwork)
                             {
-                                result = parsedAdress.ToString();
+                                result = parsedAddress.ToString();
                                 break;
                             }
                         }
