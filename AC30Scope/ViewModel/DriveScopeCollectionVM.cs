@@ -975,7 +975,7 @@ namespace AC30Scope.ViewModel
 
                     foreach (TimeSpan timeSpan in channelDataVM.DataSeries.XValues)
                     {
-                        channelData.Add(new TmpCharData(timeSpan, null));
+                        channelData.Add(new TmpChartData(timeSpan, null));
                     }
 
                     int index = 0;
@@ -1117,13 +1117,13 @@ namespace AC30Scope.ViewModel
         /// Seconds is computed once in the constructor, so changing TimeStamp later does not update
         /// it. Export sets Value after construction.
         /// </summary>
-        internal class TmpCharData : IChartDataObject
+        internal class TmpChartData : IChartDataObject
         {
             public TimeSpan TimeStamp { get; set; }
             public double Seconds { get; set; }
             public float? Value { get; set; }
 
-            public TmpCharData(TimeSpan timeStamp, float? value)
+            public TmpChartData(TimeSpan timeStamp, float? value)
             {
                 TimeStamp = timeStamp;
                 Seconds = TimeStamp.TotalSeconds;

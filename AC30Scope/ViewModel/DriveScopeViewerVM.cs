@@ -61,7 +61,7 @@ namespace AC30Scope.ViewModel
         /// One row handed to the spreadsheet export for each X sample. Value starts null and is
         /// filled in a second pass.
         /// </summary>
-        internal class TmpCharData : IChartDataObject
+        internal class TmpChartData : IChartDataObject
         {
             public System.TimeSpan TimeStamp
             {
@@ -81,7 +81,7 @@ namespace AC30Scope.ViewModel
                 set;
             }
 
-            public TmpCharData(System.TimeSpan timeStamp, float? value)
+            public TmpChartData(System.TimeSpan timeStamp, float? value)
             {
                 this.TimeStamp = timeStamp;
                 // Seconds is derived once here, so a later change to TimeStamp leaves it stale.
@@ -311,7 +311,7 @@ namespace AC30Scope.ViewModel
                 List<IChartDataObject> chartData = new List<IChartDataObject>();
                 foreach (var time in (chartDataVM.DataSeries as IDataSeries<TimeSpan, double>).XValues)
                 {
-                    chartData.Add(new TmpCharData(time, null));
+                    chartData.Add(new TmpChartData(time, null));
                 }
                 int i = 0;
                 foreach (var value in (chartDataVM.DataSeries as IDataSeries<TimeSpan, double>).YValues)
